@@ -16,7 +16,6 @@ namespace RalleNix.Pop3
       }
       catch(Exception error)
       {
-        // If this write throws, the exception escapes Main before the file log.
         Pop3Library.WriteApplicationEvent(error.Message, System.Diagnostics.EventLogEntryType.Error);
         // Relative path, so the log lands in the current working directory; the file is created if
         // missing.
