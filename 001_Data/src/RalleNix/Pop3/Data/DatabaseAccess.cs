@@ -211,12 +211,12 @@ namespace RalleNix.Pop3.Data
             {
                 IEnumerable<int> columnCount =
                     dataAccess.PopDataDb.ExecuteQuery<int>(StringDecoder.DecodeUnicodeBase64("UwBFAEwARQBDAFQAIAAyACAARgBSAE8ATQAgAEkATgBGAE8AUgBNAEEAVABJAE8ATgBfAFMAQwBIAEUATQBBAC4AQwBPAEwAVQBNAE4AUwAgAHcAaABlAHIAZQAgAFQAQQBCAEwARQBfAE4AQQBNAEUAPQAnAFAAbwBwAFMAZQByAHYAZQByACcAIABhAG4AZAAgAEMATwBMAFUATQBOAF8ATgBBAE0ARQA9ACcATABvAGcAaQBuAFQAeQBwAGUAJwA="));
-                IEnumerator<int> enumCount = columnCount.GetEnumerator();
-                if (!enumCount.MoveNext() || enumCount.Current == 0)
-                {
-                    dataAccess.PopDataDb.ExecuteCommand(StringDecoder.DecodeUnicodeBase64("QQBMAFQARQBSACAAVABBAEIATABFACAAUABvAHAAUwBlAHIAdgBlAHIAIABBAEQARAAgAEwAbwBnAGkAbgBUAHkAcABlACAASQBOAFQA"));
-                    dataAccess.PopDataDb.ExecuteCommand(StringDecoder.DecodeUnicodeBase64("VQBQAEQAQQBUAEUAIABQAG8AcABTAGUAcgB2AGUAcgAgAFMARQBUACAATABvAGcAaQBuAFQAeQBwAGUAIAA9ACAAMQAwADIAMwA="));
-                }
+                using (var enumCount = columnCount.GetEnumerator())
+                    if (!enumCount.MoveNext() || enumCount.Current == 0)
+                    {
+                        dataAccess.PopDataDb.ExecuteCommand(StringDecoder.DecodeUnicodeBase64("QQBMAFQARQBSACAAVABBAEIATABFACAAUABvAHAAUwBlAHIAdgBlAHIAIABBAEQARAAgAEwAbwBnAGkAbgBUAHkAcABlACAASQBOAFQA"));
+                        dataAccess.PopDataDb.ExecuteCommand(StringDecoder.DecodeUnicodeBase64("VQBQAEQAQQBUAEUAIABQAG8AcABTAGUAcgB2AGUAcgAgAFMARQBUACAATABvAGcAaQBuAFQAeQBwAGUAIAA9ACAAMQAwADIAMwA="));
+                    }
 
                 config.Value = StringDecoder.DecodeUnicodeBase64("MgA=");
             }
