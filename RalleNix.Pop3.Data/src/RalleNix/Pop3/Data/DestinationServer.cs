@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace RalleNix.Pop3.Data
 {
-    [global::System.Data.Linq.Mapping.TableAttribute(Name = "DestinationServer")]
+    [Table(Name = "DestinationServer")]
     public class DestinationServer
     {
         private int _destinationServerId;
