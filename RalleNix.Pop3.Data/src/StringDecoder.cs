@@ -18,16 +18,14 @@ internal class StringDecoder
 		{
 			result = result + (char)(255 - (byte)text[index]);
 		}
-		string inverted = result;
-		return inverted;
+		return result;
 	}
 	
 	
 	internal static string DecodeUnicodeBase64(string text)
 	{
 		byte[] bytes = System.Convert.FromBase64String(text);
-		string decoded = System.Text.Encoding.Unicode.GetString(bytes, 0, bytes.Length);
-		return decoded;
+		return System.Text.Encoding.Unicode.GetString(bytes, 0, bytes.Length);
 	}
 	
 	
