@@ -192,7 +192,7 @@ namespace RalleNix.Pop3.Data
             }
             else
             {
-                SystemConfiguration config = dataAccess.GetConfiguration(3);
+                SystemConfiguration config = dataAccess.GetConfiguration((int)SystemSettingRows.DatabaseVersion);
                 if (config == null || Utilities.CompareVersions(config.Value, StringDecoder.DecodeUnicodeBase64("MgA=")) < 0)
                     UpdateDatabaseVersion(config, dataAccess);
             }
@@ -227,7 +227,7 @@ namespace RalleNix.Pop3.Data
         private static SystemConfiguration CreateVersionConfiguration(DataAccess dataAccess)
         {
             SystemConfiguration config = new SystemConfiguration();
-            config.SystemConfigurationId = 3;
+            config.SystemConfigurationId = (int)SystemSettingRows.DatabaseVersion;
             config.Name = SystemSettingRows.DatabaseVersion.ToString();
             config.Value = StringDecoder.DecodeUnicodeBase64("MAA=");
             dataAccess.PopDataDb.SystemConfigurations.InsertOnSubmit(config);
